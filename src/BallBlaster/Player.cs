@@ -1,0 +1,20 @@
+using UnityEngine;
+
+namespace BallBlaster
+{
+    /// <summary>
+    /// Has no behaviour.
+    /// </summary>
+    public class Player : MonoBehaviour
+    {
+        void Start()
+        {
+
+        }
+
+        void Update()
+        {
+
+        }
+    }
+}

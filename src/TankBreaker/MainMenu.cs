@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace TankBreaker
+{
+	/// <summary>
+	/// Uses only the base show and button forwarding.
+	/// </summary>
+	public class MainMenu : MenuBase
+	{
+	}
+}
