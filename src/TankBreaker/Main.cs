@@ -247,6 +247,15 @@ namespace TankBreaker
                 GPGInterface.OnAuthenticated -= AuthHandler;
             }
         }
+
+        /// <summary>
+        /// A scene reload destroys this Main; unhooking keeps the static sign-in and store events
+        /// from calling into it.
+        /// </summary>
+        private void OnDestroy()
+        {
+            UnHook();
+        }
         
         private void Update()
         {
