@@ -35,6 +35,7 @@ namespace UnityEngine
             DestroyAll();
             Time.Reset();
             Input.Reset();
+            Application.targetFrameRate = -1;
             QuitRequested = false;
             SceneBuilder = sceneBuilder;
             Load(scene);
