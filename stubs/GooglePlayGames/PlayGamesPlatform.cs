@@ -36,7 +36,7 @@ namespace GooglePlayGames
         {
             _account = account;
             _cloudFolder = cloudFolder;
-            _instance = null;
+            Instance.SignOut();
         }
 
         public static void InitializeInstance(PlayGamesClientConfiguration configuration)
