@@ -187,7 +187,8 @@ namespace Example
         }
 
         /// <summary>
-        /// Press, move over a few frames, hold, release: screen pixels, origin bottom left.
+        /// Press, move over a few frames, hold, release and let a few frames pass: screen pixels,
+        /// origin bottom left.
         /// </summary>
         private void Drag(float x1, float y1, float x2, float y2)
         {
@@ -201,7 +202,7 @@ namespace Example
             }
             Frames(10);
             Input.SetMouse(false, new Vector2(x2, y2));
-            Frames(1);
+            Frames(3);
         }
 
         public void Print()

@@ -91,8 +91,22 @@ namespace UnityEngine
         internal static readonly List<Rigidbody2D> _bodies = new List<Rigidbody2D>();
         internal static readonly List<Collider2D> _colliders = new List<Collider2D>();
         private static HashSet<(Collider2D, Collider2D)> _triggerPairs = new HashSet<(Collider2D, Collider2D)>();
+        private static readonly bool[,] _ignoredLayers = new bool[32, 32];
         private const float Gravity = -9.81f;
         private const float MaxMovePerCheck = 0.1f;
+
+        /// <summary>
+        /// The layer collision matrix: colliders on these two layers neither touch nor trigger.
+        /// </summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            _ignoredLayers[layer1, layer2] = _ignoredLayers[layer2, layer1] = ignore;
+        }
+
+        private static bool Ignored(Collider2D a, Collider2D b)
+        {
+            return _ignoredLayers[a.gameObject.layer, b.gameObject.layer];
+        }
 
         internal static void Clear()
         {
@@ -128,7 +142,7 @@ namespace UnityEngine
                 if (!own.Live || own.isTrigger || own.attachedRigidbody != body) continue;
                 foreach (var other in _colliders.ToArray())
                 {
-                    if (!own.Live || !other.Live || other.isTrigger) continue;
+                    if (!own.Live || !other.Live || other.isTrigger || Ignored(own, other)) continue;
                     var otherBody = other.attachedRigidbody;
                     if (otherBody == body || (otherBody != null && !otherBody.isKinematic)) continue;
                     own.Bounds(out var aMin, out var aMax);
@@ -166,7 +180,7 @@ namespace UnityEngine
                 for (int j = i + 1; j < live.Count; j++)
                 {
                     Collider2D a = live[i], b = live[j];
-                    if (!a.isTrigger && !b.isTrigger) continue;
+                    if ((!a.isTrigger && !b.isTrigger) || Ignored(a, b)) continue;
                     Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
                     if ((ra == null && rb == null) || ra == rb) continue;
                     if (!Overlap(a, b)) continue;
