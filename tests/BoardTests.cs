@@ -188,5 +188,82 @@ namespace Tests
 
             Assert.True(gameOver);
         }
-    }
+    
+        [Fact]
+        public void AUnitsGunFiresOnItsDeathAndTheUnitIsDeadOnlyWhenItsBallsStop()
+        {
+            var definition = _assets.Unit("Tank", _assets.UnitModel("Tank Model", false, _assets.UnitGun(), true), 1, null, 1, true);
+            var unit = new GameObject("Unit").AddComponent<UnitBase>();
+            var piece = new GridPiece();
+            piece.SetPos(0, 0);
+            unit.Init(definition, piece, 1, 1);
+            bool dead = false;
+            unit.OnDead += u => dead = true;
+            var ball = Shoot(1, new Vector3(-2, 0, 0));
+            Frames(60);
+
+            ball.StopMoving();
+            var shrapnel = Flying();
+            Assert.Equal(3, shrapnel.Count);
+            Assert.False(dead);
+            shrapnel.ForEach(b => b.StopMoving());
+            Frames(2);
+            Assert.True(dead);
+        }
+
+        [Fact]
+        public void AHitFlashesTheUnitAndADeathLeavesAFadingEffectThatDestroysItself()
+        {
+            var hits = new List<int>();
+            var unit = Unit(1, 20, hits);
+            var renderer = Session.Get<Renderer[]>(unit.GetComponent<UnitBase>().transform.GetChild(0).gameObject.GetComponent<HitEffect>(), "_renderers")[0];
+            var label = unit.transform.GetChild(0).GetChild(2).gameObject;
+            Frames(1);
+            Assert.Equal("Labels", label.GetComponent<MeshRenderer>().sortingLayerName);
+            var original = renderer.sharedMaterial;
+            Shoot(10, new Vector3(-2, 0, 0));
+            for (int i = 0; i < 30 && label.GetComponent<TextMesh>().text != "10"; i++) Frames(1);
+            Assert.Equal("Hit", renderer.sharedMaterial.name);
+            Assert.Equal("10", label.GetComponent<TextMesh>().text);
+            Frames(6);
+            Assert.Same(original, renderer.sharedMaterial);
+            Assert.Equal(0.5f, original.color.r, 2);
+
+            Shoot(10, new Vector3(-2, 0, 0));
+            GameObject effect = null;
+            for (int i = 0; i < 30 && effect == null; i++)
+            {
+                Frames(1);
+                effect = System.Linq.Enumerable.FirstOrDefault(Engine.Objects, go => go.name == "Death Effect(Clone)");
+            }
+            Frames(3);
+            var light = effect.GetComponent<Light>();
+            var pitch = effect.GetComponent<AudioSource>().pitch;
+            Assert.InRange(pitch, 0.9f, 1.1f);
+            Assert.NotEqual(1f, pitch);
+            Assert.InRange(light.intensity, 0.01f, 0.99f);
+            Frames(60);
+            Assert.True(light == null);
+            Assert.NotEqual(0f, effect.transform.eulerAngles.z);
+            Frames(30);
+            Assert.True(effect == null);
+        }
+    
+        [Fact]
+        public void TheBoardAloneStartsPlaysTurnsAndScrollsTheBackground()
+        {
+            var session = new Session(scene: SceneBuilder.TestScene);
+            session.Type("wait 0.5");
+            var units = Session.Units();
+            for (int i = 0; i < units.Count; i++)
+            {
+                session.Place(units[i], 2 + i % 2, 1 + i);
+                units[i].Health = 1;
+            }
+            units[0].Settings = System.Array.Find(session.Host.Scene.Board.WavesConfig.Categories[3].Units, u => u.name == "Blocks");
+            session.Type("drag 540 1000 540 400", "wait 8");
+            Assert.Equal(2, session.Host.Scene.Board.GetWave());
+            Assert.Equal(0.125f, session.Host.Scene.ScrollMaterial.mainTextureOffset.y);
+        }
+}
 }

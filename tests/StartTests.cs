@@ -1,3 +1,4 @@
+using TankBreaker;
 using Xunit;
 
 namespace Tests
@@ -11,7 +12,11 @@ namespace Tests
         public void StartUpGoesFromTheSplashThroughTheSignInChoiceToTheMainMenu()
         {
             var session = new Session();
+            session.Type("wait 0.1");
+            var logo = Session.Get<UnityEngine.UI.Image>(session.Host.Scene.Menus.transform.GetChild(0).gameObject.GetComponent<LerpAlpha>(), "_image");
+            Assert.InRange(logo.color.a, 0.05f, 0.5f);
             Assert.Contains("[SPLASH_MENU]", session.Type("wait 1", "screen"));
+            Assert.Equal(1f, logo.color.a);
             var choice = session.Type("wait 4", "screen");
             Assert.Contains("[LOGIN_MENU]", choice);
             Assert.Contains("[LOGIN]", choice);

@@ -299,10 +299,8 @@ namespace BallBlaster
             // from at the same index.
             ActivePowerUps.Add( reward ) ;
             PowerUpTurns.Add( reward.TurnDuration ) ;
-            if( reward.CurrencyIncrease > 0 )
+            if( reward.CurrencyIncrease > 0 && OnCurrency != null )
             {
-                // Unlike the other events this one is called without a null check, so a handler
-                // must be set before any currency reward.
                 OnCurrency( reward.CurrencyIncrease ) ;
             }
             if( OnReward != null )

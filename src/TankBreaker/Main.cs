@@ -709,6 +709,9 @@ namespace TankBreaker
                         PersistenceManager<TankBreakerSyncData>.SaveIfDirty(true);
                         _menuManager.Show(MenuManager.MENU.BULLET_SHOP, false);
 
+                        // Applies any bullet picked in the shop before returning.
+                        _main.ReplaceBullets(_selectedBullet);
+
                         // A sync is run on leaving only after a purchase has flagged TimeToSync
                         // and the player is signed in.
                         if (TankBreakerPersistence.TimeToSync && GPGInterface.IsAuthenticated())
@@ -721,8 +724,6 @@ namespace TankBreaker
                         }
                         else
                         {
-                            // Applies any bullet picked in the shop before returning.
-                            _main.ReplaceBullets(_selectedBullet);
                             _state = STATE.RETURNING_FROM_BULLET_SHOP;
                         }
                     }
