@@ -49,7 +49,7 @@ namespace Tests
                 again.Place(unit, 3, 2);
                 unit.Settings = again.Host.Scene.Board.WavesConfig.Categories[0].Units[0];
             }
-            again.Type("click RESUME", "drag 540 1300 540 700", "wait 6");
+            again.Type("click RESUME", "drag 540 1300 540 700", "wait 6", "stopballs", "wait 2");
             Assert.True(Playing(SOUND.SWOOSH));
             Assert.True(Playing(SOUND.FIRE));
             Assert.True(Playing(SOUND.BOUNCE));
