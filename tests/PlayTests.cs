@@ -150,7 +150,7 @@ namespace Tests
             Assert.Contains("[GAME_MENU]", continued);
             Assert.DoesNotContain(Session.Units(), u => u.GridReference.GridY > 6);
 
-            foreach (var unit in Session.Units()) { _session.Place(unit, unit.GridReference.GridX, 9); unit.Health = 1000; }
+            foreach (var unit in Session.Units()) { _session.Place(unit, unit.GridReference.GridX < 3 ? 0 : 5, 9); unit.Health = 1000; }
             var over = _session.Type(FireUp, "wait 2", "stopballs", "wait 3", "screen");
             Assert.Contains("ad: interstitial", over);
             Assert.Contains("[RETRY_MENU]", over);

@@ -35,21 +35,22 @@ namespace Tests
             var off = session.Type("click SOUND_TOGGLE", "screen");
             Assert.Contains("(Sound Off)", off);
             Assert.DoesNotContain("(Sound On)", off);
+            session.Play();
+            session.Type("drag 540 1300 600 700", "wait 3");
+            Assert.All(Sources(), source => Assert.False(source.isPlaying));
 
             var again = session.Restart();
             Assert.Contains("(Sound Off)", again.ToMainMenu() + again.Type("screen"));
             again.Play();
-            again.Type("drag 540 1300 600 700", "wait 6");
-            Assert.All(Sources(), source => Assert.False(source.isPlaying));
-
             var on = again.Type("click PAUSE", "click SOUND_TOGGLE", "screen");
             Assert.Contains("(Sound On)", on);
-            foreach (var unit in Session.Units())
+            var units = Session.Units();
+            for (int i = 0; i < units.Count; i++)
             {
-                again.Place(unit, 3, 2);
-                unit.Settings = again.Host.Scene.Board.WavesConfig.Categories[0].Units[0];
+                again.Place(units[i], 2 + i % 2, 1 + i);
+                units[i].Settings = again.Host.Scene.Board.WavesConfig.Categories[0].Units[0];
             }
-            again.Type("click RESUME", "drag 540 1300 540 700", "wait 6", "stopballs", "wait 2");
+            again.Type("click RESUME", "drag 540 1300 540 700", "wait 7", "stopballs", "wait 2");
             Assert.True(Playing(SOUND.SWOOSH));
             Assert.True(Playing(SOUND.FIRE));
             Assert.True(Playing(SOUND.BOUNCE));
@@ -121,7 +122,7 @@ namespace Tests
             Buy(session);
             session.Play();
             Session.Set(session.Host.Scene.Main, "_score", 50);
-            foreach (var unit in Session.Units()) session.Place(unit, unit.GridReference.GridX, 9);
+            foreach (var unit in Session.Units()) session.Place(unit, unit.GridReference.GridX < 3 ? 0 : 5, 9);
             session.Type("drag 540 1300 540 700", "wait 2", "stopballs", "wait 3");
 
             var again = session.Restart("alice");

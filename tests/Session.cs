@@ -23,6 +23,7 @@ namespace Tests
             Device = device ?? Directory.CreateTempSubdirectory("device").FullName;
             Cloud = cloud ?? Directory.CreateTempSubdirectory("cloud").FullName;
             System.Console.SetOut(_out);
+            System.Console.SetError(_out);
             Host = new Host(scene, Device, Cloud, account, _out);
         }
 
