@@ -63,6 +63,10 @@ namespace Tests
 
             var volley = _session.Type(FireUp, "screen");
             Assert.Contains("o", volley.Split("board")[1]);
+            var aimLine = Session.Get<LineRenderer>(Session.Get<Aimer>(Board, "_aimer"), "_aimLine");
+            Assert.Equal(0f, aimLine.GetPosition(1).x, 2);
+            Assert.Equal(2.3f, aimLine.GetPosition(1).y, 2);
+            Assert.Equal(-2.25f, aimLine.GetPosition(2).y, 2);
             var after = _session.Type("wait 6", "stopballs", "wait 2", "screen");
             Assert.Contains("wave: 波 2", after);
             Assert.All(units, u => Assert.True(u == null || u.Health == 0));
