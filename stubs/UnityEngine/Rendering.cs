@@ -106,7 +106,6 @@ namespace UnityEngine
         }
 
         public void SetBool(int id, bool value) { _bools[id] = value; }
-        public bool GetBool(int id) { return _bools.TryGetValue(id, out var v) && v; }
     }
 
     public class Light : Behaviour
