@@ -216,7 +216,7 @@ namespace Tests
         {
             var hits = new List<int>();
             var unit = Unit(1, 20, hits);
-            var renderer = Session.Get<Renderer[]>(unit.GetComponent<UnitBase>().transform.GetChild(0).gameObject.GetComponent<HitEffect>(), "_renderers")[0];
+            var renderer = SceneBuilder.Get<Renderer[]>(unit.GetComponent<UnitBase>().transform.GetChild(0).gameObject.GetComponent<HitEffect>(), "_renderers")[0];
             var label = unit.transform.GetChild(0).GetChild(2).gameObject;
             Frames(1);
             Assert.Equal("Labels", label.GetComponent<MeshRenderer>().sortingLayerName);
@@ -254,16 +254,10 @@ namespace Tests
         {
             var session = new Session(scene: SceneBuilder.TestScene);
             session.Type("wait 0.5");
-            var units = Session.Units();
-            for (int i = 0; i < units.Count; i++)
-            {
-                session.Place(units[i], 2 + i % 2, 1 + i);
-                units[i].Health = 1;
-            }
-            units[0].Settings = System.Array.Find(session.Host.Scene.Board.WavesConfig.Categories[3].Units, u => u.name == "Blocks");
+            session.LineUp("Blocks");
             session.Type("drag 540 1000 540 400", "wait 8");
             Assert.Equal(2, session.Host.Scene.Board.GetWave());
             Assert.Equal(0.125f, session.Host.Scene.ScrollMaterial.mainTextureOffset.y);
         }
-}
+    }
 }

@@ -1,3 +1,4 @@
+using Example;
 using System.Collections.Generic;
 using System.IO;
 using BallBlaster;
@@ -26,44 +27,18 @@ namespace Tests
 
         private BallBlasterMain Board { get { return _session.Host.Scene.Board; } }
 
-        private GridManager Grid { get { return Session.Get<GridManager>(Board, "_gridManager"); } }
-
-        private UnitDefinition Definition(string name)
-        {
-            foreach (var category in Board.WavesConfig.Categories)
-                foreach (var unit in category.Units)
-                    if (unit.name == name) return unit;
-            return null;
-        }
-
-        /// <summary>Puts the units in the gun's line of fire, one hit point each, as the named kinds.</summary>
-        private List<UnitBase> LineUp(params string[] kinds)
-        {
-            var units = Session.Units();
-            if (units.Count < kinds.Length)
-            {
-                Session.Get<BlastGrid>(Grid, "_grid").AddRow(4, kinds.Length - units.Count);
-                units = Session.Units();
-            }
-            for (int i = 0; i < units.Count; i++)
-            {
-                _session.Place(units[i], 2 + i % 2, 1 + i);
-                units[i].Health = 1;
-                if (i < kinds.Length) units[i].Settings = Definition(kinds[i]);
-            }
-            return units;
-        }
+        private GridManager Grid { get { return SceneBuilder.Get<GridManager>(Board, "_gridManager"); } }
 
         [Fact]
         public void ATurnFiresAVolleyThatKillsUnitsThenTheRowsMoveDown()
         {
-            var units = LineUp("Block", "Block", "Block");
+            var units = _session.LineUp("Block", "Block", "Block");
             Assert.DoesNotContain("o", _session.Type("drag 540 1300 540 1200", "screen").Split("board")[1]);
             Assert.Equal(1, Board.GetWave());
 
             var volley = _session.Type(FireUp, "screen");
             Assert.Contains("o", volley.Split("board")[1]);
-            var aimLine = Session.Get<LineRenderer>(Session.Get<Aimer>(Board, "_aimer"), "_aimLine");
+            var aimLine = SceneBuilder.Get<LineRenderer>(SceneBuilder.Get<Aimer>(Board, "_aimer"), "_aimLine");
             Assert.Equal(0f, aimLine.GetPosition(1).x, 2);
             Assert.Equal(2.3f, aimLine.GetPosition(1).y, 2);
             Assert.Equal(-2.25f, aimLine.GetPosition(2).y, 2);
@@ -87,7 +62,7 @@ namespace Tests
         [Fact]
         public void KillsRaiseTheMultiplierAndTheWaveScoreFoldsInWhenTheMoveEnds()
         {
-            LineUp("Block", "Block", "Block");
+            _session.LineUp("Block", "Block", "Block");
             Grid.Wave = 10;
             var volley = _session.Type(FireUp, "wait 1.5", "screen");
             Assert.Contains("score: 0", volley);
@@ -107,7 +82,7 @@ namespace Tests
         [Fact]
         public void PowerUpsFromKilledUnitsArePickedUpThenActive()
         {
-            LineUp("Multiplier", "Drill", "Aim Line", "Bullets", "Blocks", "Damage");
+            _session.LineUp("Multiplier", "Drill", "Aim Line", "Bullets", "Blocks", "Damage");
             var picked = _session.Type(FireUp, "wait 2", "screen");
             Assert.Contains("(doubleDamagePickedUp)", picked);
             Assert.Contains("(drillDamagePickedUp)", picked);
@@ -119,14 +94,14 @@ namespace Tests
             Assert.Contains("(aimLine)", active);
             Assert.DoesNotContain("PickedUp", active);
             Assert.Contains(" 16 ", active.Split("board")[1]);
-            Assert.Equal(5, Session.Get<Aimer>(Board, "_aimer").AimSteps);
+            Assert.Equal(5, SceneBuilder.Get<Aimer>(Board, "_aimer").AimSteps);
             Assert.Equal(1, Board.GetPlayerPos().GetComponent<Gun>().Damage);
         }
 
         [Fact]
         public void HurryUpButtonsAppearFiveSecondsAfterTheLastBallIsFired()
         {
-            LineUp();
+            _session.LineUp();
             foreach (var go in Engine.Objects)
             {
                 if (go.name == "ProjectileKillBox") go.GetComponent<BoxCollider2D>().enabled = false;
@@ -145,8 +120,8 @@ namespace Tests
         [Fact]
         public void GameOverOffersOneContinueByRewardedAdThenAnAdAndTheRetryMenu()
         {
-            Session.Set(_session.Host.Scene.Main, "_score", 150);
-            foreach (var unit in LineUp()) { _session.Place(unit, unit.GridReference.GridX, 9); unit.Health = 1000; }
+            SceneBuilder.Set(_session.Host.Scene.Main, "_score", 150);
+            foreach (var unit in _session.LineUp()) { _session.Place(unit, unit.GridReference.GridX, 9); unit.Health = 1000; }
             var offer = _session.Type(FireUp, "wait 2", "stopballs", "wait 3", "screen");
             Assert.Contains("[CONTINUE_MENU]", offer);
             var continued = _session.Type("click CONTINUE", "wait 1", "screen");

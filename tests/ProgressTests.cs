@@ -1,3 +1,4 @@
+using Example;
 using System.IO;
 using Ixrito.Core;
 using TankBreaker;
@@ -17,7 +18,7 @@ namespace Tests
             foreach (var go in Engine.Objects)
             {
                 var sound = go.GetComponent<SoundManager>();
-                if (sound != null) return Session.Get<AudioSource[]>(sound, "_sources");
+                if (sound != null) return SceneBuilder.Get<AudioSource[]>(sound, "_sources");
             }
             return null;
         }
@@ -44,12 +45,7 @@ namespace Tests
             again.Play();
             var on = again.Type("click PAUSE", "click SOUND_TOGGLE", "screen");
             Assert.Contains("(Sound On)", on);
-            var units = Session.Units();
-            for (int i = 0; i < units.Count; i++)
-            {
-                again.Place(units[i], 2 + i % 2, 1 + i);
-                units[i].Settings = again.Host.Scene.Board.WavesConfig.Categories[0].Units[0];
-            }
+            again.LineUp("Block", "Block", "Block");
             again.Type("click RESUME", "drag 540 1300 540 700", "wait 7", "stopballs", "wait 2");
             Assert.True(Playing(SOUND.SWOOSH));
             Assert.True(Playing(SOUND.FIRE));
@@ -80,7 +76,7 @@ namespace Tests
             again.ToMainMenu();
             again.Type("click PLAY");
             Assert.True(again.Host.Scene.WorldCamera.orthographic);
-            var line = Session.Get<LineRenderer>(Session.Get<HowToPlayMenu>(again.Host.Scene.Menus, "_howToPlayMenu"), "_line");
+            var line = SceneBuilder.Get<LineRenderer>(SceneBuilder.Get<HowToPlayMenu>(again.Host.Scene.Menus, "_howToPlayMenu"), "_line");
             Assert.Equal(0.1f, line.widthMultiplier);
         }
 
@@ -103,15 +99,7 @@ namespace Tests
 
         private static void Buy(Session session)
         {
-            Billing.Store.PaysPurchases = true;
-            try
-            {
-                session.Type("click SHOP", "buy 0", "wait 0.2", "item 2", "click BACK", "wait 0.5");
-            }
-            finally
-            {
-                Billing.Store.PaysPurchases = false;
-            }
+            session.Paid("click SHOP", "buy 0", "wait 0.2", "item 2", "click BACK", "wait 0.5");
         }
 
         [Fact]
@@ -121,7 +109,7 @@ namespace Tests
             session.ToMainMenu("LOGIN");
             Buy(session);
             session.Play();
-            Session.Set(session.Host.Scene.Main, "_score", 50);
+            SceneBuilder.Set(session.Host.Scene.Main, "_score", 50);
             foreach (var unit in Session.Units()) session.Place(unit, unit.GridReference.GridX < 3 ? 0 : 5, 9);
             session.Type("drag 540 1300 540 700", "wait 2", "stopballs", "wait 3");
 

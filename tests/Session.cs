@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using BallBlaster;
 using Example;
 using UnityEngine;
@@ -71,22 +70,51 @@ namespace Tests
         public void Place(UnitBase unit, int x, int y)
         {
             unit.GridReference.SetPos(x, y);
-            unit.UpdatePosition(Get<Transform>(Host.Scene.Board, "_gridOrigin").position);
+            unit.UpdatePosition(SceneBuilder.Get<Transform>(Host.Scene.Board, "_gridOrigin").position);
         }
 
-        public static T Get<T>(object target, string field)
+        /// <summary>
+        /// Test set-up: puts the units in the gun's line of fire, one hit point each, the first
+        /// ones as the named kinds; a row is added when there are fewer units than kinds.
+        /// </summary>
+        public List<UnitBase> LineUp(params string[] kinds)
         {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
+            var units = Units();
+            if (units.Count < kinds.Length)
             {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info != null) return (T)info.GetValue(target);
+                var grid = SceneBuilder.Get<GridManager>(Host.Scene.Board, "_gridManager");
+                SceneBuilder.Get<BlastGrid>(grid, "_grid").AddRow(4, kinds.Length - units.Count);
+                units = Units();
             }
-            throw new System.MissingFieldException(field);
+            for (int i = 0; i < units.Count; i++)
+            {
+                Place(units[i], 2 + i % 2, 1 + i);
+                units[i].Health = 1;
+                if (i < kinds.Length) units[i].Settings = Definition(kinds[i]);
+            }
+            return units;
         }
 
-        public static void Set(object target, string field, object value)
+        private UnitDefinition Definition(string name)
         {
-            target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+            foreach (var category in Host.Scene.Board.WavesConfig.Categories)
+                foreach (var unit in category.Units)
+                    if (unit.name == name) return unit;
+            return null;
+        }
+
+        /// <summary>Runs the commands with the store set to pay, as only a test may.</summary>
+        public string Paid(params string[] commands)
+        {
+            Billing.Store.PaysPurchases = true;
+            try
+            {
+                return Type(commands);
+            }
+            finally
+            {
+                Billing.Store.PaysPurchases = false;
+            }
         }
     }
 }

@@ -18,19 +18,6 @@ namespace Tests
             _session.ToMainMenu("LOGIN");
         }
 
-        private static void Paid(Session session, string command)
-        {
-            Billing.Store.PaysPurchases = true;
-            try
-            {
-                session.Type(command, "wait 0.2");
-            }
-            finally
-            {
-                Billing.Store.PaysPurchases = false;
-            }
-        }
-
         [Fact]
         public void AnUnlockedBulletIsSavedAndFiredWhenPlayResumesFromPause()
         {
@@ -44,7 +31,7 @@ namespace Tests
             Assert.Contains("item Heavy locked, 100 blocks", tooFew);
             Assert.Contains("item Classic unlocked, selected", tooFew);
 
-            Paid(_session, "buy 0");
+            _session.Paid("buy 0", "wait 0.2");
             var unlocked = _session.Type("item 2", "screen");
             Assert.Contains("item Heavy unlocked, selected", unlocked);
             Assert.Contains("money: 400", unlocked);
@@ -62,7 +49,7 @@ namespace Tests
             Assert.Contains("store: star_pack_2 declined", declined);
             Assert.Contains("money: 0", declined);
 
-            Paid(_session, "buy 1");
+            _session.Paid("buy 1", "wait 0.2");
             Assert.Contains("money: 3000", _session.Type("screen"));
             Assert.Contains("[MAIN_MENU]", _session.Type("click BACK", "wait 0.5", "screen"));
             var cloud = new TankBreakerSyncData();

@@ -1,3 +1,4 @@
+using Example;
 using TankBreaker;
 using Xunit;
 
@@ -13,7 +14,7 @@ namespace Tests
         {
             var session = new Session();
             session.Type("wait 0.1");
-            var logo = Session.Get<UnityEngine.UI.Image>(session.Host.Scene.Menus.transform.GetChild(0).gameObject.GetComponent<LerpAlpha>(), "_image");
+            var logo = SceneBuilder.Get<UnityEngine.UI.Image>(session.Host.Scene.Menus.transform.GetChild(0).gameObject.GetComponent<LerpAlpha>(), "_image");
             Assert.InRange(logo.color.a, 0.05f, 0.5f);
             Assert.Contains("[SPLASH_MENU]", session.Type("wait 1", "screen"));
             Assert.Equal(1f, logo.color.a);
