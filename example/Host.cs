@@ -110,7 +110,8 @@ namespace Example
         private void Click(string name)
         {
             var menu = TopMenu();
-            if (menu == null || !Press(menu.transform.GetChild(0).gameObject, name.ToUpperInvariant()))
+            var parent = menu == null ? _scene.Board.transform.parent.gameObject : menu.transform.GetChild(0).gameObject;
+            if (!Press(parent, name.ToUpperInvariant()))
             {
                 _out.WriteLine("no " + name + " button on " + (menu == null ? "the screen" : MenuName(menu)));
             }

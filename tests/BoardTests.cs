@@ -258,6 +258,8 @@ namespace Tests
             session.Type("drag 540 1000 540 400", "wait 8");
             Assert.Equal(2, session.Host.Scene.Board.GetWave());
             Assert.Equal(0.125f, session.Host.Scene.ScrollMaterial.mainTextureOffset.y);
+            session.Type("click QUIT");
+            Assert.True(Engine.QuitRequested);
         }
     }
 }

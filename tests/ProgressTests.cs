@@ -74,8 +74,12 @@ namespace Tests
 
             var again = session.Restart();
             again.ToMainMenu();
-            again.Type("click PLAY");
+            var restored = again.Type("click PLAY", "click CONTINUE", "screen");
             Assert.True(again.Host.Scene.WorldCamera.orthographic);
+            Assert.Contains("[_3D]", restored);
+            Assert.DoesNotContain("[_2D]", restored);
+            again.Type("click _3D");
+            Assert.False(again.Host.Scene.WorldCamera.orthographic);
             var line = SceneBuilder.Get<LineRenderer>(SceneBuilder.Get<HowToPlayMenu>(again.Host.Scene.Menus, "_howToPlayMenu"), "_line");
             Assert.Equal(0.1f, line.widthMultiplier);
         }

@@ -174,6 +174,7 @@ namespace TankBreaker
 
             // The saved view mode defaults to 1, so a first run starts in perspective (3D).
             _worldCamera.orthographic = PlayerPrefs.GetInt("ViewMode3D", 1) == 0;
+            _gameMenu.UpdateCameraButtons(_worldCamera.orthographic);
         }
 
         public void Show(MENU menu, bool show)
