@@ -170,21 +170,18 @@ namespace Tests
         [Fact]
         public void AUnitThatReachesTheGameOverRowEndsTheGame()
         {
-            var host = new Host(SceneBuilder.TestScene, Application.persistentDataPath, Application.persistentDataPath, null, TextWriter.Null);
-            host.Wait(0.5f);
+            var session = new Session(scene: SceneBuilder.TestScene);
+            session.Type("wait 0.5");
             bool gameOver = false;
-            host.Scene.Board.OnGameOver += () => gameOver = true;
-            foreach (var go in Engine.Objects)
+            session.Host.Scene.Board.OnGameOver += () => gameOver = true;
+            foreach (var unit in Session.Units())
             {
-                var unit = go.GetComponent<UnitBase>();
-                if (unit == null || !go.activeInHierarchy) continue;
                 unit.GridReference.SetPos(unit.GridReference.GridX, 9);
                 unit.Health = 1000;
             }
-            host.Run("drag 540 1000 560 400");
-            host.Wait(2);
-            host.Scene.Board.KillAllBullets();
-            host.Wait(3);
+            session.Type("drag 540 1000 560 400", "wait 2");
+            session.Host.Scene.Board.KillAllBullets();
+            session.Type("wait 3");
 
             Assert.True(gameOver);
         }

@@ -74,7 +74,8 @@ namespace Tests
 
             var again = session.Restart();
             again.ToMainMenu();
-            var restored = again.Type("click PLAY", "click CONTINUE", "screen");
+            again.Play();
+            var restored = again.Type("screen");
             Assert.True(again.Host.Scene.WorldCamera.orthographic);
             Assert.Contains("[_3D]", restored);
             Assert.DoesNotContain("[_2D]", restored);
