@@ -81,7 +81,13 @@ public class AdmobRewarded : MonoBehaviour
 
                         _state = STATE.SHOWING_AD;
                     }
-                    else OnAdDone(false);
+                    else
+                    {
+                        OnAdDone(false);
+                        // Requests a new ad, as after a shown one, so a failed or missing load is
+                        // not the last.
+                        LoadRewardedAd();
+                    }
                 }
             }
             break;

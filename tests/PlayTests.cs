@@ -34,6 +34,10 @@ namespace Tests
         {
             var units = _session.LineUp("Block", "Block", "Block");
             Assert.DoesNotContain("o", _session.Type("drag 540 1300 540 1200", "screen").Split("board")[1]);
+            Input.SetMouse(true, new Vector2(540, 1600));
+            Engine.Frame();
+            Input.SetMouse(false, new Vector2(540, 1600));
+            Assert.DoesNotContain("o", _session.Type("wait 0.1", "screen").Split("board")[1]);
             Assert.Equal(1, Board.GetWave());
 
             var volley = _session.Type(FireUp, "screen");

@@ -237,6 +237,18 @@ namespace Tests
             ad.Show();
             Frames(3);
             Assert.True(_done);
+
+            ad.Show();
+            Frames(1);
+            Application.internetReachability = NetworkReachability.NotReachable;
+            Frames(2);
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            ad.Show();
+            Frames(1);
+            Assert.False(_done);
+            ad.Show();
+            Frames(3);
+            Assert.True(_done);
         }
 
         [Fact]

@@ -70,6 +70,7 @@ namespace BallBlaster
                         if( pressed )
                         {
                             _start = pos ;
+                            _end = pos ;
                             // Depth 2 places the drag line just in front of the camera,
                             // independent of where the gun sits.
                             StartPos = _cam.ScreenToWorldPoint(new Vector3(pos.x, pos.y, 2)) ;
@@ -124,6 +125,8 @@ namespace BallBlaster
                     if( Paused )
                     {
                         _playerGun.EnableAnimator( true ) ;
+                        _aimLine.enabled = false ;
+                        _line.enabled = false ;
                         
                         _state = STATE.UP ;
                     }

@@ -202,6 +202,8 @@ namespace BallBlaster
                         _gridManager.Restart() ;
                         _playerGun.SetColliderToTrigger( false ) ;
                         _playerGun.ResetDamageModifier() ;
+                        ActivePowerUps.Clear() ;
+                        PowerUpTurns.Clear() ;
                         _state = STATE.AIMING ;
                     }
                     else if( _continue )

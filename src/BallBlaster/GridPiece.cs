@@ -47,7 +47,7 @@ namespace BallBlaster
             else if( perc < 1 )
             {
                 int delta = (TargetGridX - GridX) ;
-                // A one-cell step moves by perc directly; longer steps scale it, e.g. a 3-row move
+                // A one-cell step moves by perc toward the target; longer steps scale it, e.g. a 3-row move
                 // at perc 0.5 is 1.5 rows along.
                 if( delta < -1 || delta > 1 )
                 {
@@ -55,7 +55,7 @@ namespace BallBlaster
                 }
                 else if( delta != 0 )
                 {
-                    PosX = GridX + perc ;
+                    PosX = GridX + perc * delta ;
                 }
                 
                 delta = (TargetGridY - GridY) ;
@@ -65,7 +65,7 @@ namespace BallBlaster
                 }
                 else if( delta != 0 )
                 {
-                    PosY = GridY + perc;
+                    PosY = GridY + perc * delta;
                 }
             }
             else

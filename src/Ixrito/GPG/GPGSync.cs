@@ -43,6 +43,7 @@ namespace Ixrito.GPG {
         /// </summary>
         public static T LastSyncedData = new T();
         private T _localData;
+        private T _requestedData;
         /// <summary>
         /// Static, so the interval is measured across all instances. With the 180 second interval,
         /// TimeToSync first returns true after 180 unscaled seconds.
@@ -78,6 +79,7 @@ namespace Ixrito.GPG {
                     if (_startSync)
                     {
                         _startSync = false;
+                        _localData = _requestedData;
 
                         // reset outputs
                         _resetGame = false;
@@ -170,7 +172,8 @@ namespace Ixrito.GPG {
         public void Sync(T localData)
         {
             Debug.Log("ZERO_FLAG - Request sync");
-            _localData = localData;
+            // Taken up when the sync starts, so a sync in flight keeps the data it compared.
+            _requestedData = localData;
             _startSync = true;
         }
 
