@@ -47,8 +47,8 @@ namespace BallBlaster
             else if( perc < 1 )
             {
                 int delta = (TargetGridX - GridX) ;
-                // A one-cell step moves by perc toward the target; longer steps scale it, e.g. a 3-row move
-                // at perc 0.5 is 1.5 rows along.
+                // A one-cell step moves by perc toward the target; longer steps scale it, e.g. a
+                // 3-row move at perc 0.5 is 1.5 rows along.
                 if( delta < -1 || delta > 1 )
                 {
                     PosX = GridX + perc * (TargetGridX - GridX ) ;
